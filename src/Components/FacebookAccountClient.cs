@@ -42,7 +42,7 @@ public class FacebookAccountClient
             // posts call.
             var pageAccessToken = await _tokenManager.GetPageAccessToken();
 
-            var requestUri = $"https://graph.facebook.com/v21.0/{pageId}/posts" +
+            var requestUri = $"{_tokenManager.GetGraphApiUrl()}/{pageId}/posts" +
                              $"?fields=id,message,created_time,permalink_url,full_picture,attachments{{media}}" +
                          $"&limit={count}&access_token={pageAccessToken}";
 

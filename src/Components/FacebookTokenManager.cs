@@ -33,7 +33,7 @@ public class FacebookTokenManager
     private async Task<FacebookToken> ExchangeShortLivedTokenForLongLivedToken(string shortLivedToken)
     {
         // Construct the token exchange request to Facebook
-        var requestUri = $"https://graph.facebook.com/v21.0/oauth/access_token?" +
+        var requestUri = $"{_facebookOptions.GraphApiUrl}/oauth/access_token?" +
                          $"grant_type=fb_exchange_token&" +
                          $"client_secret={_facebookOptions.ClientSecret}&" +
                          $"client_id={_facebookOptions.ClientId}&" +
@@ -55,7 +55,7 @@ public class FacebookTokenManager
     /// </summary>
     private async Task<FacebookToken> RefreshLongLivedToken(string longLivedToken)
     {
-        var requestUri = $"https://graph.facebook.com/v21.0/oauth/access_token?" +
+        var requestUri = $"{_facebookOptions.GraphApiUrl}/oauth/access_token?" +
                          $"grant_type=fb_exchange_token&" +
                          $"client_id={_facebookOptions.ClientId}&" +
                          $"client_secret={_facebookOptions.ClientSecret}&" +
@@ -112,7 +112,7 @@ public class FacebookTokenManager
     {
         var longLivedToken = (await _store.GetToken())?.Token;
         // Now get the page access token using the stored long-lived user token
-        var pageTokenUrl = "https://graph.facebook.com/v21.0/me/accounts?access_token=" + longLivedToken;
+        var pageTokenUrl = _facebookOptions.GraphApiUrl + "/me/accounts?access_token=" + longLivedToken;
         var pageTokenResponse = await _httpClient.GetStringAsync(pageTokenUrl);
         var jsonObject = JObject.Parse(pageTokenResponse);
         // Converted to HttpRequestException so FacebookAccountClient wraps it as
@@ -127,6 +127,11 @@ public class FacebookTokenManager
     public string GetPageId()
     {
         return _facebookOptions.PageId;
+    }
+
+    public string GetGraphApiUrl()
+    {
+        return _facebookOptions.GraphApiUrl;
     }
 
     public async Task SetupToken(string shortLivedToken)

@@ -32,10 +32,10 @@ public static class ServiceCollectionExtensions
             oauthOptions.ClientSecret = facebookOptions.ClientSecret;
             oauthOptions.CallbackPath = facebookOptions.CallbackPath;
 
-            oauthOptions.AuthorizationEndpoint = "https://www.facebook.com/v21.0/dialog/oauth";
-            oauthOptions.TokenEndpoint = "https://graph.facebook.com/v21.0/oauth/access_token";
+            oauthOptions.AuthorizationEndpoint = facebookOptions.DialogUrl;
+            oauthOptions.TokenEndpoint = facebookOptions.GraphApiUrl + "/oauth/access_token";
             oauthOptions.ClaimsIssuer = RalreDexSettings.AuthenticationScheme;
-            oauthOptions.UserInformationEndpoint = "https://graph.facebook.com/v21.0/me";
+            oauthOptions.UserInformationEndpoint = facebookOptions.GraphApiUrl + "/me";
             oauthOptions.Scope.Add("public_profile");
             oauthOptions.Scope.Add("pages_show_list");
 

@@ -7,6 +7,8 @@ public class FacebookOptions
     public string ClientId { get; set; }
     public string ClientSecret { get; set; }
     public string PageId { get; set; }
+    public string GraphApiUrl { get; set; } = "https://graph.facebook.com/v21.0";
+    public string DialogUrl { get; set; } = "https://www.facebook.com/v21.0/dialog/oauth";
 
     /// <summary>
     /// Age after which a token is refreshed; kept between 1 and 30 days.
