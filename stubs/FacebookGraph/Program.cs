@@ -109,5 +109,3 @@ app.MapGet("/v21.0/{pageId}/posts", (string pageId, int? limit, string? access_t
 });
 
 app.Run();
-
-public partial class Program;
