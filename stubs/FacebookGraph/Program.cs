@@ -16,7 +16,7 @@ var clientId = (string)graph["app"]!["client_id"]!;
 var clientSecret = (string)graph["app"]!["client_secret"]!;
 var pages = graph["pages"]!.AsArray();
 
-var codes = new ConcurrentDictionary<string, (string ClientId, string RedirectUri)>();
+var codes = new ConcurrentDictionary<string, string>();
 var userTokens = new ConcurrentDictionary<string, bool>();
 var pageTokens = new ConcurrentDictionary<string, string>();
 
@@ -41,7 +41,7 @@ app.MapGet("/v21.0/dialog/oauth", (string? client_id, string? redirect_uri, stri
         return Error("Invalid app ID or redirect_uri.", 101);
     }
     var code = NewSecret();
-    codes[code] = (clientId, redirect_uri);
+    codes[code] = redirect_uri;
     return Results.Redirect(QueryHelpers.AddQueryString(redirect_uri,
         new Dictionary<string, string?> { ["code"] = code, ["state"] = state }));
 });
@@ -53,8 +53,8 @@ app.MapPost("/v21.0/oauth/access_token", async (HttpRequest request) =>
     {
         return Error("Error validating client secret.", 1);
     }
-    // Removed only when it was made for this client and redirect_uri, so each code is used once.
-    var issued = KeyValuePair.Create(form["code"].ToString(), (clientId, form["redirect_uri"].ToString()));
+    // Removed only when it was made for this redirect_uri, so each code is used once.
+    var issued = KeyValuePair.Create(form["code"].ToString(), form["redirect_uri"].ToString());
     if (form["grant_type"] != "authorization_code" || !codes.TryRemove(issued))
     {
         return Error("Invalid verification code.", 100);
