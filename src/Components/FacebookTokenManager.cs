@@ -14,7 +14,8 @@ public class FacebookTokenManager
 {
     private readonly IFacebookTokenStore _store;
     private readonly TimeSpan _tokenExpiration;
-    private readonly HttpClient _httpClient;
+    // Shared by every manager, so a scoped manager per request reuses its connections.
+    private static readonly HttpClient _httpClient = new HttpClient();
     private readonly FacebookOptions _facebookOptions;
 
     public FacebookTokenManager(IFacebookTokenStore store, IOptions<FacebookOptions> facebookOptions)
@@ -22,7 +23,6 @@ public class FacebookTokenManager
         _store = store;
         // The 60-day lifetime is assumed locally rather than read from the exchange response.
         _tokenExpiration = TimeSpan.FromDays(60);
-        _httpClient = new HttpClient();
         _facebookOptions = facebookOptions.Value;
     }
 

@@ -21,8 +21,7 @@ public static class ServiceCollectionExtensions
         services.Configure(configureOptions);
 
         services.AddMemoryCache();
-        // Scoped so each request gets its own manager and HttpClient over the request's token
-        // store.
+        // Scoped so each request gets its own manager over the request's token store.
         services.AddScoped<FacebookTokenManager>();
         services.AddScoped<FacebookAccountClient>();
         var builder = services.AddAuthentication();
