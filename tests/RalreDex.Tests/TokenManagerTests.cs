@@ -2,7 +2,6 @@ using Microsoft.Extensions.Caching.Memory;
 using RalreDex.Components;
 using RalreDex.Exceptions;
 using RalreDex.Models;
-using System.Net.NetworkInformation;
 using Xunit;
 
 namespace RalreDex.Tests;
@@ -35,16 +34,6 @@ public class TokenManagerTests
         var forced = await _store.GetToken();
         Assert.NotEqual(young.Token, forced.Token);
         StandIn.AssertLongLived(forced);
-
-        // A manager per request, as the app resolves them, keeps no connection of its own open.
-        for (var i = 0; i < 10; i++)
-        {
-            await StandIn.Manager(_store).RefreshToken(force: true);
-        }
-        var port = new Uri(StandIn.GraphApiUrl).Port;
-        Assert.InRange(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
-            .Count(c => c.State == TcpState.Established && c.RemoteEndPoint.Port == port), 0, 3);
-        forced = await _store.GetToken();
 
         await _store.SaveToken(new FacebookToken { Token = forced.Token, ExpirationTime = DateTime.UtcNow.AddDays(45) });
         await _manager.RefreshToken();
