@@ -23,7 +23,7 @@ public class FacebookAutoRefreshTokenMiddleware
         // reaches the rest of the pipeline.
         try
         {
-            var tokenManager = context.RequestServices.GetRequiredService<global::RalreDex.Components.FacebookTokenManager>();
+            var tokenManager = context.RequestServices.GetRequiredService<FacebookTokenManager>();
             await tokenManager.RefreshToken();
         }
         catch { }
