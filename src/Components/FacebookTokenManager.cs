@@ -42,12 +42,11 @@ public class FacebookTokenManager
         var tokenResponse = await _httpClient.GetStringAsync(requestUri);
         var tokenResponseObject = JObject.Parse(tokenResponse);
 
-        var longLivedToken = new FacebookToken
+        return new FacebookToken
         {
             Token = tokenResponseObject["access_token"]?.ToString(),
             ExpirationTime = DateTime.UtcNow + _tokenExpiration // Store in UTC
         };
-        return longLivedToken;
     }
 
     /// <summary>
@@ -65,13 +64,11 @@ public class FacebookTokenManager
         var tokenResponse = await _httpClient.GetStringAsync(requestUri);
         var tokenObject = JObject.Parse(tokenResponse);
 
-        var newTokenInfo = new FacebookToken
+        return new FacebookToken
         {
             Token = tokenObject["access_token"]?.ToString(),
             ExpirationTime = DateTime.UtcNow + _tokenExpiration // Update expiration
         };
-
-        return newTokenInfo;
     }
 
     private bool IsExpired(FacebookToken token)
